@@ -67,7 +67,7 @@ namespace SeldeLia.StdInput
                 case 0: // Winamp not running
                     if (StatusChanged != null)
                     {
-                        StatusChanged(this, new StatusEventArgs(StatusPlayer.NotFound));
+                        StatusChanged(this, new StatusEventArgs(StatusPlayer.PlayerNotFound));
                     }
                     break;
                 case 1: // Winamp found
@@ -81,18 +81,18 @@ namespace SeldeLia.StdInput
                     // as the play state.
                     var isPlaying = SendMessage(winamp[0].MainWindowHandle, 1024, 0, 104);
                     // Only return values 3 and 1 lead to title parsing. Any other value is
-                    // reported as Paused.
+                    // reported as NoPlayingSong.
                     switch (isPlaying)
                     {
                         case 3: // paused
                         case 1: // playing
-                            // An empty title is reported as Stopped even when the play state is 1
+                            // An empty title is reported as MainTitleUndetectable even when the play state is 1
                             // or 3.
                             if (windowTitle.Length == 0)
                             {
                                 if (StatusChanged != null)
                                 {
-                                    StatusChanged(this, new StatusEventArgs(StatusPlayer.Stopped));
+                                    StatusChanged(this, new StatusEventArgs(StatusPlayer.MainTitleUndetectable));
                                 }
                                 return;
                             }
@@ -103,21 +103,21 @@ namespace SeldeLia.StdInput
                             var spltTitle = windowTitle.Remove(0,windowTitle.IndexOf(@". ")+1);
                             var pair = splitter.Split(spltTitle);
                             // At least two " - " separators are needed, as in artist, song and a
-                            // trailing part. With fewer than three pieces, Error is reported.
+                            // trailing part. With fewer than three pieces, InvalidFormat is reported.
                             if (pair.Length < 3)
                             {
                                 if (StatusChanged != null)
                                 {
-                                    StatusChanged(this, new StatusEventArgs(StatusPlayer.Error));
+                                    StatusChanged(this, new StatusEventArgs(StatusPlayer.InvalidFormat));
                                 }
                             }
                             else
                             {
-                                // Playing is raised on every changed title, even when the song
+                                // Ready is raised on every changed title, even when the song
                                 // turns out to be the same one.
                                 if (StatusChanged != null)
                                 {
-                                    StatusChanged(this, new StatusEventArgs(StatusPlayer.Playing));
+                                    StatusChanged(this, new StatusEventArgs(StatusPlayer.Ready));
                                 }
                                 var newArtist = pair[0].Trim();
                                 var newTitle = pair[1].Trim();
@@ -138,7 +138,7 @@ namespace SeldeLia.StdInput
                         default:
                             if (StatusChanged != null)
                             {
-                                StatusChanged(this, new StatusEventArgs(StatusPlayer.Paused));
+                                StatusChanged(this, new StatusEventArgs(StatusPlayer.NoPlayingSong));
                             }
                             break;
                     }
@@ -146,7 +146,7 @@ namespace SeldeLia.StdInput
                 default:// Different versions of Winamp running???
                     if (StatusChanged != null)
                     {
-                        StatusChanged(this, new StatusEventArgs(StatusPlayer.Multiple));
+                        StatusChanged(this, new StatusEventArgs(StatusPlayer.TooMuchInstance));
                     }
                     break;
             }

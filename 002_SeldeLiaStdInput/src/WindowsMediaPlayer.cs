@@ -52,7 +52,7 @@ namespace SeldeLia.StdInput
                 case 0: // WMP not running
                     if (StatusChanged != null)
                     {
-                        StatusChanged(this, new StatusEventArgs(StatusPlayer.NotFound));
+                        StatusChanged(this, new StatusEventArgs(StatusPlayer.PlayerNotFound));
                     }
                     break;
                 case 1: // WMP found
@@ -62,19 +62,19 @@ namespace SeldeLia.StdInput
                     if (oldWindowsTitle == windowTitle)
                         return; // same song playing as earlier
                     oldWindowsTitle = windowTitle;
-                    // An empty title is reported as Stopped.
+                    // An empty title is reported as MainTitleUndetectable.
                     if (windowTitle.Length == 0)
                     {
                         if (StatusChanged != null)
                         {
-                            StatusChanged(this, new StatusEventArgs(StatusPlayer.Stopped));
+                            StatusChanged(this, new StatusEventArgs(StatusPlayer.MainTitleUndetectable));
                         }
                     }
                     else if (!splitter.IsMatch(windowTitle))
                     {
                         if (StatusChanged != null)
                         {
-                            StatusChanged(this, new StatusEventArgs(StatusPlayer.Paused));
+                            StatusChanged(this, new StatusEventArgs(StatusPlayer.NoPlayingSong));
                         }
                     }
                     else
@@ -86,20 +86,20 @@ namespace SeldeLia.StdInput
                         // Splitting "Artist - Song" gives pair[0] = "Artist" and pair[1] = "Song".
                         var pair = splitter.Split(spltTitle);
                         var newArtist = pair[0].Trim();
-                        // A blank artist is reported as Error, and no SongChanged is raised.
+                        // A blank artist is reported as InvalidFormat, and no SongChanged is raised.
                         if (newArtist.Length == 0)
                         {
                             // nothing much is known
                             if (StatusChanged != null)
                             {
-                                StatusChanged(this, new StatusEventArgs(StatusPlayer.Error));
+                                StatusChanged(this, new StatusEventArgs(StatusPlayer.InvalidFormat));
                             }
                         }
                         else
                         {
                             if (StatusChanged != null)
                             {
-                                StatusChanged(this, new StatusEventArgs(StatusPlayer.Playing));
+                                StatusChanged(this, new StatusEventArgs(StatusPlayer.Ready));
                             }
 
                             if (SongChanged != null)
@@ -114,7 +114,7 @@ namespace SeldeLia.StdInput
                 default: // different versions of WMP running???
                     if (StatusChanged != null)
                     {
-                        StatusChanged(this, new StatusEventArgs(StatusPlayer.Multiple));
+                        StatusChanged(this, new StatusEventArgs(StatusPlayer.TooMuchInstance));
                     }
                     break;
             }

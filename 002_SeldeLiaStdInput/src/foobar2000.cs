@@ -51,22 +51,22 @@ namespace SeldeLia.StdInput
                 case 0: // foobar2000 not running
                     if (StatusChanged != null)
                     {
-                        StatusChanged(this, new StatusEventArgs(StatusPlayer.NotFound));
+                        StatusChanged(this, new StatusEventArgs(StatusPlayer.PlayerNotFound));
                     }
                     break;
                 case 1: // foobar2000 found
                     var windowTitle = foobar[0].MainWindowTitle;
                     // If the title has not changed since the last tick, nothing is raised. This
-                    // also covers titles that gave Error or Paused.
+                    // also covers titles that gave InvalidFormat or NoPlayingSong.
                     if (oldWindowsTitle == windowTitle)
                         return; // same song playing as earlier
                     oldWindowsTitle = windowTitle;
-                    // An empty title is reported as Stopped, and the tick ends there.
+                    // An empty title is reported as MainTitleUndetectable, and the tick ends there.
                     if (windowTitle.Length == 0)
                     {
                         if (StatusChanged != null)
                         {
-                            StatusChanged(this, new StatusEventArgs(StatusPlayer.Stopped));
+                            StatusChanged(this, new StatusEventArgs(StatusPlayer.MainTitleUndetectable));
                         }
                         return;
                     }
@@ -77,17 +77,17 @@ namespace SeldeLia.StdInput
                     {
                         if (StatusChanged != null)
                         {
-                            StatusChanged(this, new StatusEventArgs(StatusPlayer.Paused));
+                            StatusChanged(this, new StatusEventArgs(StatusPlayer.NoPlayingSong));
                         }
                         return;
                     }
-                    // A title with "[" but no " - " anywhere is reported as Error.
+                    // A title with "[" but no " - " anywhere is reported as InvalidFormat.
                     if (!splitter.IsMatch(windowTitle))
                     {
                         if (StatusChanged != null)
                         {
                             StatusChanged(this,
-                                          new StatusEventArgs(StatusPlayer.Error));
+                                          new StatusEventArgs(StatusPlayer.InvalidFormat));
                         }
                         return;
                     }
@@ -97,20 +97,20 @@ namespace SeldeLia.StdInput
                     // The separator check above looks at the whole title. This split may still
                     // give a single piece if the " - " appears only after the "[".
                     var pair = splitter.Split(spltTitle);
-                    // Fewer than two pieces means no artist and song can be told apart, so Error
+                    // Fewer than two pieces means no artist and song can be told apart, so InvalidFormat
                     // is reported.
                     if (pair.Length < 2)
                     {
                         if (StatusChanged != null)
                         {
-                            StatusChanged(this, new StatusEventArgs(StatusPlayer.Error));
+                            StatusChanged(this, new StatusEventArgs(StatusPlayer.InvalidFormat));
                         }
                     }
                     else
                     {
                         if (StatusChanged != null)
                         {
-                            StatusChanged(this, new StatusEventArgs(StatusPlayer.Playing));
+                            StatusChanged(this, new StatusEventArgs(StatusPlayer.Ready));
                         }
 
                         if (SongChanged != null)
@@ -124,7 +124,7 @@ namespace SeldeLia.StdInput
                 default: // different versions of foobar2000 running???
                     if (StatusChanged != null)
                     {
-                        StatusChanged(this, new StatusEventArgs(StatusPlayer.Multiple));
+                        StatusChanged(this, new StatusEventArgs(StatusPlayer.TooMuchInstance));
                     }
                     break;
             }

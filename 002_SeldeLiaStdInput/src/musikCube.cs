@@ -47,8 +47,8 @@ namespace SeldeLia.StdInput
 
         private void Timer_Tick(object sender, EventArgs e)
         {
-            // The process count chooses the outcome: none means NotFound, one is inspected, and
-            // more than one means Multiple.
+            // The process count chooses the outcome: none means PlayerNotFound, one is inspected, and
+            // more than one means TooMuchInstance.
             var mcube = Process.GetProcessesByName("musikCube");
             var splitter = new Regex(@" - ", RegexOptions.Compiled);
             switch (mcube.Length)
@@ -56,7 +56,7 @@ namespace SeldeLia.StdInput
                 case 0: // musikCube not running
                     if (StatusChanged != null)
                     {
-                        StatusChanged(this, new StatusEventArgs(StatusPlayer.NotFound));
+                        StatusChanged(this, new StatusEventArgs(StatusPlayer.PlayerNotFound));
                     }
                     break;
                 case 1: // musikCube found
@@ -66,7 +66,7 @@ namespace SeldeLia.StdInput
                     // second.
                     if (oldWindowsTitle == windowTitle)
                         return; // same song playing as earlier
-                    // The title is stored before it is parsed. A title that gives Error or Paused
+                    // The title is stored before it is parsed. A title that gives InvalidFormat or NoPlayingSong
                     // is also not reported again until it changes.
                     oldWindowsTitle = windowTitle;
 
@@ -75,14 +75,14 @@ namespace SeldeLia.StdInput
                     {
                         if (StatusChanged != null)
                         {
-                            StatusChanged(this, new StatusEventArgs(StatusPlayer.Stopped));
+                            StatusChanged(this, new StatusEventArgs(StatusPlayer.MainTitleUndetectable));
                         }
                     }
                     else if (!splitter.IsMatch(windowTitle))
                     {
                         if (StatusChanged != null)
                         {
-                            StatusChanged(this, new StatusEventArgs(StatusPlayer.Paused));
+                            StatusChanged(this, new StatusEventArgs(StatusPlayer.NoPlayingSong));
                         }
                     }
                     else
@@ -94,20 +94,20 @@ namespace SeldeLia.StdInput
                         var pair = splitter.Split(spltTitle);
                         var songDetails = pair[1].Trim();
                         // A blank part after the separator means there are no usable song details,
-                        // so Error is reported instead of Playing.
+                        // so InvalidFormat is reported instead of Ready.
                         if (songDetails.Length == 0)
                         {
                             // nothing much is known
                             if (StatusChanged != null)
                             {
-                                StatusChanged(this, new StatusEventArgs(StatusPlayer.Error));
+                                StatusChanged(this, new StatusEventArgs(StatusPlayer.InvalidFormat));
                             }
                         }
                         else
                         {
                             if (StatusChanged != null)
                             {
-                                StatusChanged(this, new StatusEventArgs(StatusPlayer.Playing));
+                                StatusChanged(this, new StatusEventArgs(StatusPlayer.Ready));
                             }
 
                             if (SongChanged != null)
@@ -122,7 +122,7 @@ namespace SeldeLia.StdInput
                 default: // different versions of musikCube running???
                     if (StatusChanged != null)
                     {
-                        StatusChanged(this, new StatusEventArgs(StatusPlayer.Multiple));
+                        StatusChanged(this, new StatusEventArgs(StatusPlayer.TooMuchInstance));
                     }
                     break;
             }

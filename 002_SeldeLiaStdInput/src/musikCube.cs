@@ -112,9 +112,9 @@ namespace SeldeLia.StdInput
 
                             if (SongChanged != null)
                             {
-                                // The trimmed pair[1] is passed as the first argument and the
-                                // trimmed pair[0] as the second.
-                                SongChanged(this, new SongEventArgs(songDetails, pair[0].Trim()));
+                                // The trimmed pair[0] is passed as the artist and the trimmed
+                                // pair[1] as the title.
+                                SongChanged(this, new SongEventArgs(pair[0].Trim(), songDetails));
                             }
                         }
                     }

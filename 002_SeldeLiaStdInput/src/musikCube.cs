@@ -88,13 +88,14 @@ namespace SeldeLia.StdInput
                     else
                     {
                         // Takes the text between the first character and the first "]". For
-                        // example, "[Artist - Song] musikCube" gives "Artist - Song".
-                        var spltTitle = windowTitle.Substring(1, windowTitle.IndexOf(@"]") - 1);
+                        // example, "[Artist - Song] musikCube" gives "Artist - Song". A title
+                        // without a "]" after its first character gives "".
+                        var spltTitle = windowTitle.Substring(1, Math.Max(windowTitle.IndexOf(@"]") - 1, 0));
                         // Splitting "Artist - Song" gives pair[0] = "Artist" and pair[1] = "Song".
                         var pair = splitter.Split(spltTitle);
-                        var songDetails = pair[1].Trim();
-                        // A blank part after the separator means there are no usable song details,
-                        // so InvalidFormat is reported instead of Ready.
+                        var songDetails = pair.Length < 2 ? string.Empty : pair[1].Trim();
+                        // A blank or missing part after the separator means there are no usable
+                        // song details, so InvalidFormat is reported instead of Ready.
                         if (songDetails.Length == 0)
                         {
                             // nothing much is known

@@ -81,13 +81,14 @@ namespace SeldeLia.StdInput
                     {
                         // Cuts the title just before the three characters that come before
                         // "Windows Media Player". For example, "Artist - Song - Windows Media
-                        // Player" gives "Artist - Song".
-                        var spltTitle = windowTitle.Substring(0, windowTitle.IndexOf("Windows Media Player") - 3);
+                        // Player" gives "Artist - Song". A title without it gives "".
+                        var spltTitle = windowTitle.Substring(0, Math.Max(windowTitle.IndexOf("Windows Media Player") - 3, 0));
                         // Splitting "Artist - Song" gives pair[0] = "Artist" and pair[1] = "Song".
                         var pair = splitter.Split(spltTitle);
                         var newArtist = pair[0].Trim();
-                        // A blank artist is reported as InvalidFormat, and no SongChanged is raised.
-                        if (newArtist.Length == 0)
+                        // A blank artist or a missing song is reported as InvalidFormat, and no
+                        // SongChanged is raised.
+                        if (pair.Length < 2 || newArtist.Length == 0)
                         {
                             // nothing much is known
                             if (StatusChanged != null)

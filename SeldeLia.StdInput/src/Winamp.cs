@@ -18,7 +18,7 @@ namespace SeldeLia.StdInput
         #region Members
 
         private DispatcherTimer timer = new DispatcherTimer();
-        private string oldWindowsTitle = null;
+        private string oldWindowTitle = null;
         /// <summary>
         /// The last reported artist and title, kept so SongChanged is not raised again for the same
         /// song when only the title text changes.
@@ -74,9 +74,9 @@ namespace SeldeLia.StdInput
                     var windowTitle = winamp[0].MainWindowTitle;
                     // If the title has not changed since the last tick, nothing is raised,
                     // including the play-state query.
-                    if (oldWindowsTitle == windowTitle)
+                    if (oldWindowTitle == windowTitle)
                         return; // same song playing as earlier
-                    oldWindowsTitle = windowTitle;
+                    oldWindowTitle = windowTitle;
                     // Sends a message straight to the main window and uses the integer it returns
                     // as the play state.
                     var isPlaying = SendMessage(winamp[0].MainWindowHandle, 1024, 0, 104);
@@ -193,7 +193,7 @@ namespace SeldeLia.StdInput
             {
                 // Clearing the stored title forces the next tick to report. The artist and title
                 // cache is not cleared, so the same song is not raised again.
-                oldWindowsTitle = null;
+                oldWindowTitle = null;
                 if (value)
                     Timer_Tick(this, null);
                 timer.IsEnabled = value;

@@ -16,7 +16,7 @@ namespace SeldeLia.StdInput
         #region Members
 
         private DispatcherTimer timer = new DispatcherTimer();
-        private string oldWindowsTitle = null;
+        private string oldWindowTitle = null;
         private IPluginHost host;
         private readonly BitmapImage playerGlyph;
 
@@ -59,9 +59,9 @@ namespace SeldeLia.StdInput
                     var windowTitle = wmp[0].MainWindowTitle;
                     // If the title has not changed since the last tick, nothing is raised, so each
                     // title is reported once.
-                    if (oldWindowsTitle == windowTitle)
+                    if (oldWindowTitle == windowTitle)
                         return; // same song playing as earlier
-                    oldWindowsTitle = windowTitle;
+                    oldWindowTitle = windowTitle;
                     // An empty title is reported as MainTitleUndetectable.
                     if (windowTitle.Length == 0)
                     {
@@ -162,7 +162,7 @@ namespace SeldeLia.StdInput
             {
                 // Clearing the stored title makes the next tick report even if the title is the
                 // same as before the toggle.
-                oldWindowsTitle = null;
+                oldWindowTitle = null;
                 if (value)
                     Timer_Tick(this, null);
                 timer.IsEnabled = value;

@@ -15,7 +15,7 @@ namespace SeldeLia.StdInput
         #region Members
 
         private DispatcherTimer timer = new DispatcherTimer();
-        private string oldWindowsTitle = null;
+        private string oldWindowTitle = null;
         private IPluginHost host;
         private readonly BitmapImage playerGlyph;
 
@@ -58,9 +58,9 @@ namespace SeldeLia.StdInput
                     var windowTitle = foobar[0].MainWindowTitle;
                     // If the title has not changed since the last tick, nothing is raised. This
                     // also covers titles that gave InvalidFormat or NoPlayingSong.
-                    if (oldWindowsTitle == windowTitle)
+                    if (oldWindowTitle == windowTitle)
                         return; // same song playing as earlier
-                    oldWindowsTitle = windowTitle;
+                    oldWindowTitle = windowTitle;
                     // An empty title is reported as MainTitleUndetectable, and the tick ends there.
                     if (windowTitle.Length == 0)
                     {
@@ -170,7 +170,7 @@ namespace SeldeLia.StdInput
             set
             {
                 // Clearing the stored title forces the next tick to report the current state.
-                oldWindowsTitle = null;
+                oldWindowTitle = null;
                 if (value)
                     Timer_Tick(this, null);
                 timer.IsEnabled = value;

@@ -16,7 +16,7 @@ namespace SeldeLia.StdInput
         #region Members
 
         private DispatcherTimer timer = new DispatcherTimer();
-        private string oldWindowsTitle = null;
+        private string oldWindowTitle = null;
         private IPluginHost host;
         private readonly BitmapImage playerGlyph;
 
@@ -64,11 +64,11 @@ namespace SeldeLia.StdInput
                     // If the title has not changed since the last tick, nothing is raised. Each
                     // status or song is therefore reported once per title change, not every
                     // second.
-                    if (oldWindowsTitle == windowTitle)
+                    if (oldWindowTitle == windowTitle)
                         return; // same song playing as earlier
                     // The title is stored before it is parsed. A title that gives InvalidFormat or NoPlayingSong
                     // is also not reported again until it changes.
-                    oldWindowsTitle = windowTitle;
+                    oldWindowTitle = windowTitle;
 
                     // musikCube is actually "stopped" when it is actually "unknown"
                     if (windowTitle.Length == 0)
@@ -170,7 +170,7 @@ namespace SeldeLia.StdInput
             // title is the same as before the toggle.
             set
             {
-                oldWindowsTitle = null;
+                oldWindowTitle = null;
                 // Runs one tick at once, so the host gets a status right away instead of after the
                 // first one-second interval.
                 if (value)

@@ -79,10 +79,10 @@ namespace SeldeLia.StdInput
                     oldWindowTitle = windowTitle;
                     // Sends a message straight to the main window and uses the integer it returns
                     // as the play state.
-                    var isPlaying = SendMessage(winamp[0].MainWindowHandle, 1024, 0, 104);
+                    var playState = SendMessage(winamp[0].MainWindowHandle, 1024, 0, 104);
                     // Only return values 3 and 1 lead to title parsing. Any other value is
                     // reported as NoPlayingSong.
-                    switch (isPlaying)
+                    switch (playState)
                     {
                         case 3: // paused
                         case 1: // playing

@@ -11,11 +11,11 @@ namespace SeldeLia.Example
     /// </summary>
     public class ConsoleHost : IPluginHost
     {
-        public void Register(ISeldeLiaPlugin ipi)
+        public void Register(ISeldeLiaPlugin plugin)
         {
-            Console.WriteLine("{0} ({1}) {2}", ipi.PlayerName, ipi.VariableName, ipi.PlayerHomepage);
-            ipi.StatusChanged += Plugin_StatusChanged;
-            ipi.SongChanged += Plugin_SongChanged;
+            Console.WriteLine("{0} ({1}) {2}", plugin.PlayerName, plugin.VariableName, plugin.PlayerHomepage);
+            plugin.StatusChanged += Plugin_StatusChanged;
+            plugin.SongChanged += Plugin_SongChanged;
         }
 
         private void Plugin_StatusChanged(object sender, StatusEventArgs e)

@@ -5,6 +5,6 @@ namespace SeldeLia.Plugins
     /// </summary>
     public interface IPluginHost
     {
-        void Register(ISeldeLiaPlugin ipi);
+        void Register(ISeldeLiaPlugin plugin);
     }
 }
